@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using com.bratanix;
 using Xunit;
 
 namespace com.bratanix.Tests
