@@ -69,12 +69,13 @@ namespace com.bratanix.Tests
         {
             string hidden = write("plain.inca", parser.IncaMemHide(PLAIN, KEY, IV));
             string shown = Path.Combine(dir, "plain.out");
+            string ivfile = write("iv", IV);
 
-            Assert.True(parser.IncaShow(hidden, shown, KEY, write("iv", IV)));
+            Assert.True(parser.IncaShow(hidden, shown, KEY, ivfile));
             Assert.Equal(PLAIN, File.ReadAllBytes(shown));
             Assert.False(parser.IncaShow(hidden, shown, KEY, write("short.iv", IV[..15])));
             Assert.False(parser.IncaShow(hidden, shown, KEY, write("long.iv", new byte[17])));
-            Assert.False(parser.IncaShow(hidden, shown, new byte[0], write("iv", IV)));
+            Assert.False(parser.IncaShow(hidden, shown, new byte[0], ivfile));
         }
     }
 }
