@@ -41,7 +41,7 @@ namespace com.bratanix
             if (src == null || src.Length == 0)
                 return dst;
             if (key == null)
-                key = DEF_KEY;
+                return dst;
             
 
 
@@ -180,10 +180,13 @@ namespace com.bratanix
                 fsDest = File.Create(dst);
                 dest_fopen = true;
                 fsDest.Write(bdst, 0, bdst.Length);
+                fsDest.Close();
                 bret = true;
             }
             catch
             {
+                if (fsDest != null)
+                    fsDest.Close();
                 if (dest_fopen)
                     File.Delete(dst);
             }

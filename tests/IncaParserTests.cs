@@ -35,9 +35,9 @@ namespace com.bratanix.Tests
         }
 
         [Fact]
-        public void MemHide_NullKeyIsZeroKey_EmptySrcIsNull()
+        public void MemHide_NullKeyOrEmptySrcIsNull()
         {
-            Assert.Equal(parser.IncaMemHide(PLAIN, new byte[16], IV), parser.IncaMemHide(PLAIN, null, IV));
+            Assert.Null(parser.IncaMemHide(PLAIN, null, IV));
             Assert.Null(parser.IncaMemHide(new byte[0], KEY, IV));
         }
 
