@@ -7,8 +7,6 @@ namespace com.bratanix
     public class IncaParser
     {
 
-        private byte[] DEF_KEY = {0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00};
-       
         private byte[] inner_file(bool encrypt, string src, byte[] key, byte[] iv, CipherMode mode)
         {
             FileStream fsSource = null;
