@@ -110,7 +110,7 @@ namespace com.bratanix
         public bool IncaHide(string src, string dst, byte[] key, byte[] iv, CipherMode mode = CipherMode.CBC)
         {
             byte[] result = inner_file(true, src, key, iv, mode);
-            return (result != null && create_encrypted_file(dst, result));
+            return (result != null && create_file(dst, result));
         }
 
         public bool IncaShow(string src, string dst, byte[] key, byte[] iv, CipherMode mode = CipherMode.CBC)
@@ -128,7 +128,7 @@ namespace com.bratanix
             byte[] result = inner_file(false, src, key, iv, mode);
 
             if (result != null)
-                return create_encrypted_file(dst, result);
+                return create_file(dst, result);
 
             return bret;
         }
@@ -154,7 +154,7 @@ namespace com.bratanix
                 {
                     byte[] result = inner_file(false, src, key, iv, mode);
                     if (result != null)
-                        return create_encrypted_file(dst, result);
+                        return create_file(dst, result);
                 }
             }
             catch 
@@ -168,7 +168,7 @@ namespace com.bratanix
             return bret;
         }
 
-        private static bool create_encrypted_file(string dst, byte[] bdst)
+        private static bool create_file(string dst, byte[] bdst)
         {
             bool bret = false;
             FileStream fsDest = null;
