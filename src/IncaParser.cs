@@ -188,11 +188,6 @@ namespace com.bratanix
                 if (dest_fopen)
                     File.Delete(dst);
             }
-            finally
-            {
-                if (fsDest != null)
-                    fsDest.Close();
-            }
 
             return bret;
         }
